@@ -17,7 +17,7 @@ while ((line = Console.ReadLine()) != null)
 {
     var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (w.Length == 0) continue;
-    PlayerAvatar Player(int i) => players.GetValueOrDefault(w[Math.Min(i, w.Length - 1)]);
+    PlayerAvatar Player(int i) => players.GetValueOrDefault(w[i]);
     PhysGrabObject Head(PlayerAvatar p) => p.playerDeathHead.GetComponent<PhysGrabObject>();
     try
     {
@@ -28,18 +28,18 @@ while ((line = Console.ReadLine()) != null)
                 var spawned = players[w[1]] = PlayerAvatar.Spawn(w[1], w.Length % 3 == 0 ? int.Parse(w[2]) : 100, new Vector3(xyz[0], xyz[1], xyz[2]));
                 Console.WriteLine($"{w[1]} spawned: {spawned.playerHealth.Health} HP at {spawned.transform.position}");
                 break;
-            case "die" when Player(1) != null && w.Length == 2:
+            case "die" when w.Length == 2 && Player(1) != null:
                 Player(1).Die();
                 Console.WriteLine($"{w[1]} died");
                 break;
-            case "grab" when Player(1) != null && Player(2) != null && w.Length == 3:
+            case "grab" when w.Length == 3 && Player(1) != null && Player(2) != null:
                 Console.WriteLine(Player(1).physGrabber.Grab(Head(Player(2))) ? $"{w[1]} holds {w[2]}'s head" : $"{w[1]} can't hold {w[2]}'s head");
                 break;
-            case "drop" when Player(1) != null && w.Length == 2:
+            case "drop" when w.Length == 2 && Player(1) != null:
                 Player(1).physGrabber.Release();
                 Console.WriteLine($"{w[1]} holds nothing");
                 break;
-            case "cart" when Player(1) != null && w.Length == 2:
+            case "cart" when w.Length == 2 && Player(1) != null:
                 Console.WriteLine(cart.Load(Head(Player(1))) ? $"{w[1]}'s head is in the cart" : $"{w[1]}'s head can't go in the cart");
                 break;
             case "role" when w.Length == 2 && w[1] is "offline" or "host" or "client":
