@@ -28,7 +28,7 @@ public class PlayerAvatar : MonoBehaviour
         playerDeathHead.gameObject.SetActive(false);
     }
 
-    // Driver: aparece un jugador con su salud, su agarre, su vista y su cabeza (oculta). El primero es el local.
+    // Driver: aparece un jugador con su salud, su agarre, su vista (de un actor propio) y su cabeza (oculta). El primero es el local.
     public static PlayerAvatar Spawn(string name, int health, Vector3 position)
     {
         var body = new GameObject();
@@ -37,6 +37,7 @@ public class PlayerAvatar : MonoBehaviour
         avatar.playerName = name;
         avatar.steamID = (++lastSteamID).ToString();
         avatar.photonView = body.AddComponent<PhotonView>();
+        avatar.photonView.OwnerActorNr = SemiFunc.PlayerGetAll().Count;
         avatar.playerHealth = body.AddComponent<PlayerHealth>();
         avatar.playerHealth.Health = health;
         avatar.physGrabber = body.AddComponent<PhysGrabber>();

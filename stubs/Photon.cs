@@ -12,6 +12,7 @@ namespace ExitGames.Client.Photon
     {
         public byte Code;
         public object CustomData;
+        public int Sender;
     }
 
     public struct SendOptions
@@ -44,6 +45,8 @@ namespace Photon.Pun
 
         public static bool IsConnected { get; private set; }
         public static bool IsMasterClient { get; private set; }
+        // El peer local es el actor 1, dueño del primer jugador (PlayerAvatar.Spawn).
+        internal const int LocalActorNr = 1;
 
         // Driver: offline, host o cliente. Al desconectarse se pierden los eventos pendientes.
         public static void SetRole(bool connected, bool masterClient)
@@ -61,7 +64,7 @@ namespace Photon.Pun
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions options, SendOptions sendOptions)
         {
             if (options.Receivers != ReceiverGroup.MasterClient) return false;
-            toMaster.Enqueue(new EventData { Code = eventCode, CustomData = eventContent });
+            toMaster.Enqueue(new EventData { Code = eventCode, CustomData = eventContent, Sender = LocalActorNr });
             Deliver();
             return true;
         }
@@ -80,6 +83,7 @@ namespace Photon.Pun
     {
         private static int lastViewID;
         public int ViewID { get; private set; }
+        public int OwnerActorNr { get; internal set; }
 
         private void Awake() => ViewID = ++lastViewID;
 

@@ -128,7 +128,7 @@ public class ReviveTests
     {
         Load(true, true);
         var ana = Spawn("Ana");
-        var cy = Spawn("Cy", 10);
+        var cy = Spawn("Cy");
         var bob = Dead("Bob");
         int head = bob.playerDeathHead.GetComponent<PhotonView>().ViewID, me = ana.photonView.ViewID;
         void Send(byte code, params object[] data) =>
@@ -138,12 +138,13 @@ public class ReviveTests
         Send(199, head, me);
         Send(199, head, "Ana", 20);
         Send(199, head, me, -20);
+        Send(199, head, me, 200);
         Send(199, head, cy.photonView.ViewID, 20);
         Assert.True(bob.IsDead);
         Assert.Equal(100, ana.playerHealth.Health);
-        Assert.Equal(10, cy.playerHealth.Health);
+        Assert.Equal(100, cy.playerHealth.Health);
 
-        Send(199, head, me, 20);
+        Send(199, head, me, 0);
         Send(199, head, me, 20);
         Assert.False(bob.IsDead);
         Assert.Equal(80, ana.playerHealth.Health);

@@ -48,6 +48,8 @@ namespace BetaRevive.Patches
             {
                 AutoReviveHeldHeads(me, HPcost);
                 AutoReviveInCarts(HPcost);
+                currentHealth = (int)AccessTools.Field(typeof(PlayerHealth), "health").GetValue(myHealth);
+                if (currentHealth < HPcost) return;
             }
 
             PlayerDeathHead headToRevive = null;
@@ -99,12 +101,14 @@ namespace BetaRevive.Patches
 
             if (!(data[0] is int headViewId) || !(data[1] is int requesterViewId) || !(data[2] is int hpCost)) return;
             if (hpCost < 0) return;
+            hpCost = Math.Max(hpCost, ConfigManager.hpCost.Value);
 
             PlayerDeathHead head = FindHead(headViewId);
             if (head?.playerAvatar == null) return;
 
             PlayerAvatar requester = FindAvatar(requesterViewId);
             if (requester == null || requester.playerHealth == null) return;
+            if (requester.photonView?.OwnerActorNr != photonEvent.Sender) return;
 
             int currentHealth = (int)AccessTools.Field(typeof(PlayerHealth), "health").GetValue(requester.playerHealth);
             if (currentHealth < hpCost) return;
