@@ -76,8 +76,8 @@ namespace BetaRevive.Patches
             if (!PhotonNetwork.IsConnected || PhotonNetwork.IsMasterClient)
             {
                 if (!TryReviveFromHead(headToRevive)) return;
-                var op = SemiFunc.PlayerGetSteamID(me);
-                StatsManager.instance.SetPlayerHealth(op, currentHealth - HPcost, false);
+                var steamId = SemiFunc.PlayerGetSteamID(me);
+                StatsManager.instance.SetPlayerHealth(steamId, currentHealth - HPcost, false);
                 return;
             }
 
